@@ -47,7 +47,7 @@ public sealed class Program
 
     public static AppBuilder BuildAvaloniaApp()
         => AppBuilder.Configure<App>()
-            .UseWin32()
+            .UsePlatformDetect()
             .UseSkia()
             .UseHarfBuzz()
             .WithInterFont()

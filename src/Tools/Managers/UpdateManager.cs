@@ -1,6 +1,5 @@
 using EVLAREL.ZenneVel.Services.VerifyCache.Interfaces;
 using EVLAREL.ZenneVel.Tools.Helpers.UI;
-using EVLAREL.ZenneVel.Tools.MessageHandler;
 using EVLAREL.ZenneVel.UI.Dialogs.Update;
 using EVLAREL.Updater.Core.Interfaces;
 using EVLAREL.Updater.Core.Types;

@@ -2,7 +2,6 @@ using EVLAREL.ZenneVel.Models;
 using EVLAREL.ZenneVel.Services.VerifyCache.Interfaces;
 using EVLAREL.ZenneVel.Tools.Helpers.UI;
 using EVLAREL.ZenneVel.Tools.Managers;
-using EVLAREL.ZenneVel.Tools.MessageHandler;
 using EVLAREL.ZenneVel.UI.Views.Home.Partials.Servers;
 using EVLAREL.Updater.Core.Interfaces;
 using Avalonia;

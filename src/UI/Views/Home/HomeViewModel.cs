@@ -8,13 +8,11 @@ using Avalonia.Controls;
 using Avalonia.Interactivity;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using EVLAREL.ZenneVel.UI.Resources.Core;
 using EVLAREL.ZenneVel.ViewModels;
 using EVLAREL.ZenneVel.UI.Views.Home.Partials.LaunchBar;
 using EVLAREL.ZenneVel.UI.Views.Home.Partials.News;
 using EVLAREL.ZenneVel.UI.Views.Home.Partials.Servers;
 using EVLAREL.ZenneVel.UI.Views.Home.Partials.Tips;
-using EVLAREL.ZenneVel.UI.Resources;
 
 namespace EVLAREL.ZenneVel.UI.Views.Home
 {

@@ -5,7 +5,6 @@ using EVLAREL.ZenneVel.Common;
 using EVLAREL.ZenneVel.Models.Settings;
 using EVLAREL.ZenneVel.Services.UserSettings.Interfaces;
 using EVLAREL.ZenneVel.UI.Dialogs.Messages;
-using EVLAREL.ZenneVel.UI.Views.Settings.Interfaces;
 using EVLAREL.ZenneVel.ViewModels;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
