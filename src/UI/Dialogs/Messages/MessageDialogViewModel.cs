@@ -114,7 +114,7 @@ public partial class MessageDialogViewModel : Dialog<MessageDialogButton>
     /// </summary>
     private static bool CheckCanUserForceCloseDialog(MessageDialogButtons answers)
     {
-        return answers.HasFlag(MessageDialogButtons.Cancel);
+        return answers.HasFlag((MessageDialogButtons)MessageDialogButton.Cancel);
     }
 
     #endregion
