@@ -21,7 +21,7 @@ export DOTNET_CLI_HOME="${DOTNET_CLI_HOME:-$HOME}" NUGET_PACKAGES="${NUGET_PACKA
 export HOME="${HOME_DIR:-$(mktemp -d)}"
 export XDG_CONFIG_HOME="$HOME/.config"
 APP="$XDG_CONFIG_HOME/EVLAREL Launcher"
-mkdir -p "$APP"
+mkdir -p "$APP" "$HOME/Desktop"
 cat > "$APP/endpoints.json" <<JSON
 {"mirrors":["http://127.0.0.1:8765"],"dnsOverHttps":"http://127.0.0.1:8765/resolve","analytics":"http://127.0.0.1:8765/mp/collect"}
 JSON
