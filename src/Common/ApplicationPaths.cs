@@ -7,7 +7,7 @@ namespace EVLAREL.ZenneVel.Common;
 public class ApplicationPaths
 {
     public string GetAppFolderPath() =>
-        Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "EVLAREL Launcher");
+        Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create), "EVLAREL Launcher");
 
     public string GetLogsFilePath() => Path.Combine(GetAppFolderPath(), "logs", "launcher.log");
 
