@@ -94,8 +94,11 @@ public static class TestHost
         var app = Application.Current!;
         if (app.ApplicationLifetime is null)
         {
+            var lifetime = new ClassicDesktopStyleApplicationLifetime();
+            // Subscribes the lifetime to window openings, so Windows lists the dialogs.
+            lifetime.GetType().GetInterface("ISetupApplicationLifetime")!.GetMethod("BeforeAppInit")!.Invoke(lifetime, null);
             typeof(Application).GetField("_applicationLifetime", BindingFlags.NonPublic | BindingFlags.Instance)!
-                .SetValue(app, new ClassicDesktopStyleApplicationLifetime());
+                .SetValue(app, lifetime);
             app.OnFrameworkInitializationCompleted();
         }
 
