@@ -85,6 +85,8 @@ def main():
 
     files = []
     for path, (text, mode) in GAME.items():
+        if path.endswith(".ini"):  # the player's modloader settings: in the archive, never checked
+            continue
         data = text.encode()
         write(out, "game/files/" + path, data, mode)
         files.append({"path": path, "size": len(data), "sha256": hashlib.sha256(data).hexdigest()})
