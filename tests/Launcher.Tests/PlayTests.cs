@@ -62,8 +62,6 @@ public class PlayTests
             await AssertGameArgsAsync(bar, "-c", "-h", "127.0.0.1", "-p", "7777", "-n", "Tester", "-plugins", "cef");
             // Disabled mods that can be toggled are ignored, enabled ones are not.
             Assert.Equal(ini + "hud\n", await File.ReadAllTextAsync(ModloaderIni));
-            // Restored before the exit, so the check after it finds the files unchanged.
-            await File.WriteAllTextAsync(ModloaderIni, ini);
             await ExitGameAsync(bar, run);
         }
         finally
