@@ -11,6 +11,7 @@ trap 'kill $PIDS 2>/dev/null' EXIT
 trap 'exit 130' INT TERM
 
 if [ -z "$DISPLAY" ]; then
+    command -v Xvfb >/dev/null || { apt-get update -qq && apt-get install -y -qq xvfb libfontconfig1 >/dev/null; }
     Xvfb :99 -screen 0 1280x800x24 >/dev/null 2>&1 &
     PIDS="$PIDS $!"
     export DISPLAY=:99
