@@ -4,14 +4,11 @@ using System.Runtime.CompilerServices;
 using System.Text.Json;
 using Avalonia.Headless.XUnit;
 using Avalonia.Threading;
-using EVLAREL.ZenneVel.Extensions;
 using EVLAREL.ZenneVel.Models;
 using EVLAREL.ZenneVel.Services.Initializer.Interfaces;
-using EVLAREL.ZenneVel.Services.LauncherState.Implementations;
 using EVLAREL.ZenneVel.Services.Peeker.Data;
 using EVLAREL.ZenneVel.Services.Peeker.Interfaces;
 using EVLAREL.ZenneVel.Tools.Managers;
-using EVLAREL.ZenneVel.UI.Views.Home;
 using EVLAREL.ZenneVel.UI.Views.Home.Partials.Servers;
 using EVLAREL.ZenneVel.UI.Views.Home.Partials.Tips;
 using Microsoft.Extensions.DependencyInjection;
@@ -23,7 +20,7 @@ public class HomeTests
     [AvaloniaFact]
     public async Task Tips_LoadFromTheAppsFile_WrapAround_AndAdvanceAfterTenSecondsOfUnpausedTicks()
     {
-        var tips = (await HomeAsync()).Tips;
+        var tips = (await TestHost.HomeAsync()).Tips;
         var titles = JsonDocument.Parse(File.ReadAllText(SourcePath("src/Assets/Data/tips.json"))).RootElement
             .EnumerateArray().Select(t => t.GetProperty("title").GetString());
         Assert.Equal(titles.Order(), tips.Tips.Select(t => t.Title).Order());
@@ -69,7 +66,7 @@ public class HomeTests
     [AvaloniaFact]
     public async Task News_LoadFromTheMirror_PageKeepingTheFirstVisibleItem_AndOpenOnlyWebLinks()
     {
-        var news = (await HomeAsync()).News;
+        var news = (await TestHost.HomeAsync()).News;
         var (size, page) = (news.PageSize, news.PageIndex);
         try
         {
@@ -108,7 +105,7 @@ public class HomeTests
     [AvaloniaFact]
     public async Task Servers_ResolveThroughDoh_ShowTheirOnline_AndRememberTheSelection()
     {
-        var servers = (await HomeAsync()).Servers;
+        var servers = (await TestHost.HomeAsync()).Servers;
         var list = servers.ServerItemModels;
         Assert.Equal(["BLUE", "RED", "GREEN", "LIME", "CHOCOLATE", "LOCAL", "TEST"], list.Select(s => s.Name));
         await TestHost.Until(() => list.All(s => s.IsAvailable) && servers.TotalOnline == 6 * 12 + 3);
@@ -168,9 +165,7 @@ public class HomeTests
     [Fact]
     public async Task Peeker_ReadsGameServers_AndAnswersNullForWhatItCannotAsk()
     {
-        var services = new ServiceCollection();
-        services.AddCommonServices();
-        using var provider = services.BuildServiceProvider();
+        using var provider = TestHost.Container();
         var peeker = provider.GetRequiredService<IPeekerService>();
         using var cts = new CancellationTokenSource(TimeSpan.FromSeconds(5));
         int closedPort;
@@ -184,23 +179,13 @@ public class HomeTests
         Assert.False(cts.IsCancellationRequested);
     }
 
-    private static async Task<HomeViewModel> HomeAsync()
-    {
-        var home = (HomeViewModel)(await TestHost.BootAsync()).CurrentView;
-        await TestHost.Until(() => home.LaunchBar.LauncherState is ReadyToPlayState, 60);
-        return home;
-    }
-
     /// <summary>
     /// A ServersViewModel of its own container, initialized with the given secret file (null: none);
     /// the run's secret file is restored afterwards.
     /// </summary>
     private static async Task<(ServersViewModel, DeveloperModeManager)> FreshServersAsync(string? secret, int selectedIndex)
     {
-        var services = new ServiceCollection();
-        services.AddCommonServices();
-        services.AddSingleton<IPeekerService, NoNetworkPeeker>();
-        var provider = services.BuildServiceProvider();
+        var provider = TestHost.Container(s => s.AddSingleton<IPeekerService, NoNetworkPeeker>());
         var servers = provider.GetRequiredService<ServersViewModel>();
         servers.UserSettings.SelectedServerIndex = selectedIndex;
 

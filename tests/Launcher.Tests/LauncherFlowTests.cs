@@ -1,13 +1,11 @@
 using Avalonia.Headless.XUnit;
 using EVLAREL.Updater.Core.Implementations;
 using EVLAREL.Updater.Core.Types;
-using EVLAREL.ZenneVel.Extensions;
 using EVLAREL.ZenneVel.Services.LauncherState.Implementations;
 using EVLAREL.ZenneVel.Services.UserSettings.Interfaces;
 using EVLAREL.ZenneVel.Services.VerifyCache.Implementations;
 using EVLAREL.ZenneVel.UI.Dialogs.Messages;
 using EVLAREL.ZenneVel.UI.Dialogs.Update;
-using EVLAREL.ZenneVel.UI.Views.Home;
 using EVLAREL.ZenneVel.UI.Views.Home.Partials.LaunchBar;
 using EVLAREL.ZenneVel.ViewModels;
 using Microsoft.Extensions.DependencyInjection;
@@ -85,7 +83,8 @@ public class LauncherFlowTests
     {
         await ReadyAsync();
         var folder = Path.Combine(TestHost.Home, "game-cancel");
-        using var provider = Container(folder);
+        using var provider = TestHost.Container();
+        provider.GetRequiredService<IUserSettingsService>().UserSettings.GamePath = folder;
         var flow = provider.GetRequiredService<LauncherFlow>();
         var cache = new VerifyCacheService();
         var count = (await cache.GetAsync())!.FileCount;
@@ -260,21 +259,5 @@ public class LauncherFlowTests
         Assert.Equal((MainViewModel.CurrentVersion, kind), await handler.IsNeedUpdate(running));
     }
 
-    /// <summary>The booted app with its flow settled on ReadyToPlayState.</summary>
-    private static async Task<LaunchBarViewModel> ReadyAsync()
-    {
-        var bar = ((HomeViewModel)(await TestHost.BootAsync()).CurrentView).LaunchBar;
-        await TestHost.Until(() => bar.LauncherState is ReadyToPlayState { IsOffline: false }, 60);
-        return bar;
-    }
-
-    /// <summary>A second container as App builds it, with its own game folder.</summary>
-    private static ServiceProvider Container(string gamePath)
-    {
-        var services = new ServiceCollection();
-        services.AddCommonServices();
-        var provider = services.BuildServiceProvider();
-        provider.GetRequiredService<IUserSettingsService>().UserSettings.GamePath = gamePath;
-        return provider;
-    }
+    private static async Task<LaunchBarViewModel> ReadyAsync() => (await TestHost.HomeAsync()).LaunchBar;
 }

@@ -1,5 +1,4 @@
 using Avalonia.Headless.XUnit;
-using EVLAREL.ZenneVel.Extensions;
 using EVLAREL.ZenneVel.Services.LauncherState.Implementations;
 using EVLAREL.ZenneVel.Services.Modification.Interfaces;
 using EVLAREL.ZenneVel.Services.Modification.Models;
@@ -124,7 +123,7 @@ public class ModsTests
     [InlineData("2.0", "", false)]
     public async Task CompareModsForUpdates_ReportsOnlyNewerServerVersions(string server, string installed, bool isNewer)
     {
-        await using var services = Container();
+        await using var services = TestHost.Container();
         var updates = services.GetRequiredService<IModificationService>().CompareModsForUpdates(
             [Entry("hud", server).Manifest, Entry("not-installed", "9.0").Manifest], [Entry("hud", installed)]);
 
@@ -171,7 +170,7 @@ public class ModsTests
     private static async Task OnOwnPageAsync(Func<ModificationsPageViewModel, IInstalledModsStore, Task> test, params InstalledModEntry[] installed)
     {
         await TestHost.BootAsync();
-        await using var services = Container();
+        await using var services = TestHost.Container();
         await services.GetRequiredService<IUserSettingsService>().LoadSettings();
         var (store, mods) = (services.GetRequiredService<IInstalledModsStore>(), services.GetRequiredService<IModificationService>());
         foreach (var entry in installed)
@@ -187,13 +186,6 @@ public class ModsTests
             foreach (var entry in installed)
                 await mods.UninstallAsync(entry.Manifest.Id);
         }
-    }
-
-    private static ServiceProvider Container()
-    {
-        var services = new ServiceCollection();
-        services.AddCommonServices();
-        return services.BuildServiceProvider();
     }
 
     // A settle during the previous ready checks is not counted, so the checks are re-run.

@@ -10,7 +10,6 @@ using EVLAREL.ZenneVel.Services.Modification.Implementations;
 using EVLAREL.ZenneVel.Tools.Handlers.IniHandler;
 using EVLAREL.ZenneVel.Tools.Managers;
 using EVLAREL.ZenneVel.UI.Dialogs.Messages;
-using EVLAREL.ZenneVel.UI.Views.Home;
 using EVLAREL.ZenneVel.UI.Views.Home.Partials.LaunchBar;
 using EVLAREL.ZenneVel.ViewModels.Dialogs;
 using EVLAREL.ZenneVel.Views.Dialogs;
@@ -98,8 +97,7 @@ public class PlayTests
 
     private static async Task PlayAsync(string? nickName, string server, Func<LaunchBarViewModel, Task> test)
     {
-        var bar = ((HomeViewModel)(await TestHost.BootAsync()).CurrentView).LaunchBar;
-        await TestHost.Until(() => bar.LauncherState is ReadyToPlayState, 60);
+        var bar = (await TestHost.HomeAsync()).LaunchBar;
         var (oldNick, oldServer) = (bar.UserSettings.NickName, bar.Servers.SelectedServer);
         bar.UserSettings.NickName = nickName;
         bar.Servers.SelectedServer = bar.Servers.ServerItemModels.Single(s => s.Name == server);

@@ -75,7 +75,7 @@ public class SettingsTests
     {
         await TestHost.BootAsync();
         // A container of its own: the unlock cannot be undone in the shared app.
-        var settings = Container().GetRequiredService<SettingsViewModel>();
+        var settings = TestHost.Container().GetRequiredService<SettingsViewModel>();
         var developer = settings.GeneralPageViewModel.DeveloperMode;
 
         Click(9);

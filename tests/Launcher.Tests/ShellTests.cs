@@ -1,5 +1,4 @@
 using Avalonia.Headless.XUnit;
-using EVLAREL.ZenneVel.Extensions;
 using EVLAREL.ZenneVel.Models.Settings;
 using EVLAREL.ZenneVel.Services.Initializer.Interfaces;
 using EVLAREL.ZenneVel.Services.LauncherState.Implementations;
@@ -40,7 +39,7 @@ public class ShellTests
     [Fact]
     public async Task Initialization_RunsTasksInOrderWithLateOnes_AndAFailureCancelsTheRest()
     {
-        var init = Container().GetRequiredService<IInitializationService>();
+        var init = TestHost.Container().GetRequiredService<IInitializationService>();
         var ran = new List<int>();
         init.AddInitTask(_ => Run(1, () => init.AddInitTask(_ => Run(3))));
         init.AddInitTask(_ => Run(2));
@@ -275,18 +274,10 @@ public class ShellTests
         Assert.Equal(expected, converter.Convert(value, typeof(bool), type, null!));
     }
 
-    internal static ServiceProvider Container()
-    {
-        var services = new ServiceCollection();
-        services.AddCommonServices();
-        return services.BuildServiceProvider();
-    }
-
     internal static async Task<MainViewModel> ReadyAsync()
     {
-        var vm = await TestHost.BootAsync();
-        await TestHost.Until(() => Home(vm).LaunchBar.LauncherState is ReadyToPlayState, 60);
-        return vm;
+        await TestHost.HomeAsync();
+        return App.ViewModel!;
     }
 
     internal static SettingsViewModel OpenSettings(MainViewModel vm)

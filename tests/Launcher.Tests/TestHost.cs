@@ -7,9 +7,13 @@ using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Headless;
 using Avalonia.Threading;
 using EVLAREL.ZenneVel.Common;
+using EVLAREL.ZenneVel.Extensions;
+using EVLAREL.ZenneVel.Services.LauncherState.Implementations;
 using EVLAREL.ZenneVel.UI.Dialogs.Base;
 using EVLAREL.ZenneVel.UI.Dialogs.Messages;
+using EVLAREL.ZenneVel.UI.Views.Home;
 using EVLAREL.ZenneVel.ViewModels;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging.Abstractions;
 
 [assembly: AvaloniaTestApplication(typeof(EVLAREL.ZenneVel.Tests.TestHost))]
@@ -104,6 +108,23 @@ public static class TestHost
 
         await Until(() => App.MainWindow is { IsVisible: true }, 30);
         return App.ViewModel!;
+    }
+
+    /// <summary>The booted app's home page, once its flow has settled online on ReadyToPlayState.</summary>
+    public static async Task<HomeViewModel> HomeAsync()
+    {
+        var home = (HomeViewModel)(await BootAsync()).CurrentView;
+        await Until(() => home.LaunchBar.LauncherState is ReadyToPlayState { IsOffline: false }, 60);
+        return home;
+    }
+
+    /// <summary>A second container, built as App builds its own.</summary>
+    public static ServiceProvider Container(Action<IServiceCollection>? configure = null)
+    {
+        var services = new ServiceCollection();
+        services.AddCommonServices();
+        configure?.Invoke(services);
+        return services.BuildServiceProvider();
     }
 
     /// <summary>Waits for the dialog of type T to open and returns it.</summary>
