@@ -2,6 +2,7 @@ using Avalonia.Headless.XUnit;
 using EVLAREL.Updater.Core.Implementations;
 using EVLAREL.Updater.Core.Types;
 using EVLAREL.ZenneVel.Services.LauncherState.Implementations;
+using EVLAREL.ZenneVel.Services.Modification.Implementations;
 using EVLAREL.ZenneVel.Services.UserSettings.Interfaces;
 using EVLAREL.ZenneVel.Services.VerifyCache.Implementations;
 using EVLAREL.ZenneVel.UI.Dialogs.Messages;
@@ -178,6 +179,8 @@ public class LauncherFlowTests
         Directory.CreateDirectory(Path.GetDirectoryName(extra)!);
         File.WriteAllText(extra, "extra");
         File.Delete(removed);
+        var mods = new InstalledModsStore();
+        await mods.SaveAsync(new() { Manifest = new() { Id = "extra" } });
 
         var restore = App.ViewModel!.RestoreGameCommand.ExecuteAsync(null);
         Assert.Contains("восстановлению игры", await TestHost.AnswerAsync(MessageDialogButton.Yes));
@@ -185,6 +188,7 @@ public class LauncherFlowTests
         await TestHost.Until(() => bar.LauncherState is ReadyToPlayState);
 
         Assert.False(File.Exists(extra));
+        Assert.Empty(await mods.GetAllAsync());
         Assert.True(File.Exists(removed));
         Assert.True(File.Exists(Path.Combine(TestHost.GamePath, "modloader/modloader.ini")));
     }

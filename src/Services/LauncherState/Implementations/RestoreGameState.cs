@@ -1,15 +1,18 @@
 using EVLAREL.ZenneVel.Services.Manifest.Interfaces;
+using EVLAREL.ZenneVel.Services.Modification.Interfaces;
 using EVLAREL.ZenneVel.Services.UserSettings.Interfaces;
 using EVLAREL.ZenneVel.Services.VerifyCache.Interfaces;
 
 namespace EVLAREL.ZenneVel.Services.LauncherState.Implementations;
 
 /// <summary>
-/// Returns the folder to a fresh install: deletes the manifest's files and the modloader folder,
-/// marks the game as not installed and downloads the whole archive again.
+/// Returns the folder to a fresh install: uninstalls the mods, deletes the manifest's files and the
+/// modloader folder, marks the game as not installed and downloads the whole archive again.
 /// </summary>
 public class RestoreGameState(
     IManifestService manifestService,
+    IModificationService modificationService,
+    IInstalledModsStore installedModsStore,
     IVerifyCacheService verifyCacheService,
     IUserSettingsService userSettingsService) : LauncherStateBase
 {
@@ -19,6 +22,9 @@ public class RestoreGameState(
     {
         var manifest = await manifestService.GetManifestAsync(cancellationToken);
         var gamePath = userSettingsService.UserSettings.GamePath!;
+        foreach (var mod in await installedModsStore.GetAllAsync(cancellationToken))
+            await modificationService.UninstallAsync(mod.Manifest.Id);
+
         await Task.Run(() =>
         {
             foreach (var path in manifest.Files.Select(f => Path.Combine(gamePath, f.Path)).Where(File.Exists))
