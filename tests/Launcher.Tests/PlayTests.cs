@@ -61,6 +61,11 @@ public class PlayTests
             await AssertGameArgsAsync(bar, "-c", "-h", "127.0.0.1", "-p", "7777", "-n", "Tester", "-plugins", "cef");
             // Disabled mods that can be toggled are ignored, enabled ones are not.
             Assert.Equal(ini + "hud\n", await File.ReadAllTextAsync(ModloaderIni));
+            // Cancelling the watch offers no second start, only watching again.
+            await bar.ButtonActionCommand.ExecuteAsync(null);
+            await TestHost.Until(() => run.IsCompleted && bar.LauncherState is RetryState);
+            run = bar.ButtonActionCommand.ExecuteAsync(null);
+            await TestHost.Until(() => bar.LauncherState is MonitoringGameState);
             await ExitGameAsync(bar, run);
         }
         finally

@@ -100,8 +100,9 @@ public class LauncherFlow(IStateFactory stateFactory, LauncherTransitions transi
                     return;
 
                 logger.LogInformation("Шаг {State} отменён", state.GetType().Name);
+                // Stops on RetryState, watching the game too: it is still running, so no second start.
                 failedStep = state.GetType();
-                next = transitions.AfterCancel(failedStep);
+                next = typeof(RetryState);
             }
             catch (Exception e)
             {

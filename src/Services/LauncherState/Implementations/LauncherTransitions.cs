@@ -3,8 +3,8 @@ using EVLAREL.ZenneVel.Services.VerifyCache.Interfaces;
 namespace EVLAREL.ZenneVel.Services.LauncherState.Implementations;
 
 /// <summary>
-/// The flow's decisions that are no single state's own: where the file-server check leads, what a
-/// cancelled or failed step leaves behind, and whether the last check found the server down.
+/// The flow's decisions that are no single state's own: where the file-server check leads, which
+/// step a retry runs, and whether the last check found the server down.
 /// </summary>
 public class LauncherTransitions(IVerifyCacheService verifyCacheService)
 {
@@ -24,13 +24,6 @@ public class LauncherTransitions(IVerifyCacheService verifyCacheService)
         var cache = await verifyCacheService.GetAsync();
         return cache is { FileCount: > 0 } ? typeof(ReadyToPlayState) : typeof(NoConnectionState);
     }
-
-    /// <summary>
-    /// A cancelled step stops on RetryState, except watching the game, which goes back to
-    /// ReadyToPlayState.
-    /// </summary>
-    public Type AfterCancel(Type step) =>
-        step == typeof(MonitoringGameState) ? typeof(ReadyToPlayState) : typeof(RetryState);
 
     /// <summary>The step that RetryState runs again; an interrupted extraction downloads the archive anew.</summary>
     public Type RetryStepFor(Type failedStep) =>
