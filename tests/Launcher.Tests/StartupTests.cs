@@ -17,5 +17,7 @@ public class StartupTests
         Assert.True(File.Exists(Path.Combine(TestHost.GamePath, "gta_sa")));
         Assert.True(File.Exists(Path.Combine(TestHost.Paths.GetPluginsFolderPath(), "cef", "cef.conf")));
         Assert.Equal("ИГРАТЬ", launchBar.ButtonText);
+        // The session start reached the analytics collector during the start.
+        Assert.Contains("\"session_start\"", File.ReadAllText(Path.Combine(TestHost.Home, "analytics.log")));
     }
 }
