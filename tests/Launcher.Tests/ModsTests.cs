@@ -30,6 +30,9 @@ public class ModsTests
         Assert.True(extra.IsInstalled && extra.IsEnabled && File.Exists(ModsFile("hud-extra.png")));
         Assert.True(File.Exists(Path.Combine(ModFolder("hud-extra"), "hud-extra.asi")));
         Assert.Contains("\"id\":\"hud-extra\"", InstalledJson);
+        // The dependency is installed too, and its card shows it.
+        Assert.True(Mod(page, "hud").IsInstalled && Mod(page, "hud").IsEnabled && File.Exists(Path.Combine(ModFolder("hud"), "hud.asi")));
+        Assert.Contains("\"id\":\"hud\"", InstalledJson);
     });
 
     [AvaloniaFact]

@@ -35,8 +35,30 @@ public class ModificationService(
         }));
     }
 
-    public async Task InstallAsync(ModificationInformation modification, Action<string, double> progress, CancellationToken cancellationToken) =>
+    /// <summary>
+    /// Dependencies that the store does not hold yet are installed first, from the mirror's list;
+    /// ids missing from that list are skipped.
+    /// </summary>
+    public async Task InstallAsync(ModificationInformation modification, Action<string, double> progress, CancellationToken cancellationToken)
+    {
+        if (modification.Manifest.DependsOn.Count > 0)
+        {
+            var manifests = await GetServerManifestsAsync(cancellationToken);
+            foreach (var dependency in modification.Manifest.DependsOn)
+            {
+                if (manifests.Find(m => m.Id == dependency) is not { } manifest || await _store.GetAsync(dependency) is not null)
+                    continue;
+
+                await InstallCoreAsync(new ModificationInformation
+                {
+                    Manifest = manifest,
+                    ImageBytes = await TryDownloadImageAsync(manifest, cancellationToken)
+                }, true, progress, cancellationToken);
+            }
+        }
+
         await InstallCoreAsync(modification, true, progress, cancellationToken);
+    }
 
     public async Task ReinstallAsync(ModificationInformation modification, Action<string, double> progress, CancellationToken cancellationToken)
     {
