@@ -176,8 +176,13 @@ public class LauncherFlowTests
         var bar = await ReadyAsync();
         var extra = Path.Combine(TestHost.GamePath, "modloader/extra/extra.asi");
         var removed = Path.Combine(TestHost.GamePath, "data/main.scm");
+        var thirdParty = Path.Combine(TestHost.GamePath, "thirdparty.txt");
+        var thirdPartyFolder = Path.Combine(TestHost.GamePath, "thirdparty");
         Directory.CreateDirectory(Path.GetDirectoryName(extra)!);
+        Directory.CreateDirectory(thirdPartyFolder);
         File.WriteAllText(extra, "extra");
+        File.WriteAllText(thirdParty, "third party");
+        File.WriteAllText(Path.Combine(thirdPartyFolder, "file.txt"), "third party");
         File.Delete(removed);
         var mods = new InstalledModsStore();
         await mods.SaveAsync(new() { Manifest = new() { Id = "extra" } });
@@ -187,7 +192,7 @@ public class LauncherFlowTests
         await restore;
         await TestHost.Until(() => bar.LauncherState is ReadyToPlayState);
 
-        Assert.False(File.Exists(extra));
+        Assert.False(File.Exists(extra) || File.Exists(thirdParty) || Directory.Exists(thirdPartyFolder));
         Assert.Empty(await mods.GetAllAsync());
         Assert.True(File.Exists(removed));
         Assert.True(File.Exists(Path.Combine(TestHost.GamePath, "modloader/modloader.ini")));

@@ -6,8 +6,10 @@ using EVLAREL.ZenneVel.Services.VerifyCache.Interfaces;
 namespace EVLAREL.ZenneVel.Services.LauncherState.Implementations;
 
 /// <summary>
-/// Returns the folder to a fresh install: uninstalls the mods, deletes the manifest's files and the
-/// modloader folder, marks the game as not installed and downloads the whole archive again.
+/// Returns the folder to a fresh install: uninstalls the mods, deletes everything inside the game
+/// folder (third-party files included; the folder itself stays), marks the game as not installed
+/// and downloads the whole archive again. The manifest is fetched first, so an unreachable mirror
+/// leaves the folder untouched.
 /// </summary>
 public class RestoreGameState(
     IManifestService manifestService,
@@ -20,19 +22,18 @@ public class RestoreGameState(
 
     public override async Task<Type?> RunAsync(Action<string, double> progress, CancellationToken cancellationToken)
     {
-        var manifest = await manifestService.GetManifestAsync(cancellationToken);
+        await manifestService.GetManifestAsync(cancellationToken);
         var gamePath = userSettingsService.UserSettings.GamePath!;
         foreach (var mod in await installedModsStore.GetAllAsync(cancellationToken))
             await modificationService.UninstallAsync(mod.Manifest.Id);
 
         await Task.Run(() =>
         {
-            foreach (var path in manifest.Files.Select(f => Path.Combine(gamePath, f.Path)).Where(File.Exists))
-                File.Delete(path);
-
-            var modloader = Path.Combine(gamePath, "modloader");
-            if (Directory.Exists(modloader))
-                Directory.Delete(modloader, true);
+            var folder = new DirectoryInfo(gamePath);
+            foreach (var file in folder.EnumerateFiles())
+                file.Delete();
+            foreach (var directory in folder.EnumerateDirectories())
+                directory.Delete(true);
         }, cancellationToken);
 
         await verifyCacheService.UpdateAsync(c =>
