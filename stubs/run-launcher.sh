@@ -21,13 +21,15 @@ fi
 export DOTNET_CLI_HOME="${DOTNET_CLI_HOME:-$HOME}" NUGET_PACKAGES="${NUGET_PACKAGES:-$HOME/.nuget/packages}"
 export HOME="${HOME_DIR:-$(mktemp -d)}"
 export XDG_CONFIG_HOME="$HOME/.config"
+# Links open through the xdg-open stand-in, which records them in $HOME/opened-urls.log.
+export PATH="$STUBS/bin:$PATH"
 APP="$XDG_CONFIG_HOME/EVLAREL Launcher"
 mkdir -p "$APP" "$HOME/Desktop"
 cat > "$APP/endpoints.json" <<JSON
 {"mirrors":["http://127.0.0.1:8765"],"dnsOverHttps":"http://127.0.0.1:8765/resolve","analytics":"http://127.0.0.1:8765/mp/collect"}
 JSON
 printf 'test_ip=127.0.0.1\ntest_port=7778\n' > "$APP/secret.cfg"
-echo "HOME=$HOME (app folder: $APP, analytics log: $HOME/analytics.log)"
+echo "HOME=$HOME (app folder: $APP, analytics log: $HOME/analytics.log, opened links: $HOME/opened-urls.log)"
 
 python3 "$STUBS/mirror/make_content.py" --out "$STUBS/mirror/www" >/dev/null
 python3 "$STUBS/mirror/serve.py" --dir "$STUBS/mirror/www" --port 8765 --log "$HOME/analytics.log" &

@@ -8,7 +8,7 @@ import argparse, hashlib, io, json, os, shutil, struct, zipfile, zlib
 HERE = os.path.dirname(os.path.abspath(__file__))
 
 # Stand-in programs: record their arguments next to themselves.
-RECORDER = '#!/bin/sh\nprintf "%s\\n" "$*" >> "$(dirname "$0")/{name}.args"\nexit 0\n'
+RECORDER = '#!/bin/sh\n# Stand-in for {what}: records its arguments.\nprintf "%s\\n" "$*" >> "$(dirname "$0")/{name}.args"\nexit 0\n'
 GTA_SA = ('#!/bin/sh\n# Stand-in for the game executable: records its arguments, stays alive a while.\n'
           'printf "%s\\n" "$@" > "$(dirname "$0")/gta_sa.args"\nsleep 20\nexit 0\n')
 
@@ -80,8 +80,8 @@ def main():
     write_json(out, "launcher/version.json", {
         "version": a.version, "kind": 1, "message": "Доступно обновление лаунчера.",
         "messages": {a.version: f"Версия {a.version}: исправления и улучшения."}})
-    write(out, "launcher/updater", RECORDER.format(name="updater"), 0o755)
-    write(out, "drivers/installer", RECORDER.format(name="installer"), 0o755)
+    write(out, "launcher/updater", RECORDER.format(name="updater", what="the launcher's updater program"), 0o755)
+    write(out, "drivers/installer", RECORDER.format(name="installer", what="the driver installer (DirectX, VC++)"), 0o755)
 
     files = []
     for path, (text, mode) in GAME.items():

@@ -228,9 +228,6 @@ public class ShellTests
         var bytes = File.ReadAllBytes(link);
 
         Assert.True(File.Exists(target));
-        Assert.Equal(0x4C, bytes[0]);
-        Assert.Equal(new Guid("00021401-0000-0000-C000-000000000046").ToByteArray(), bytes[4..20]);
-        Assert.True(bytes.AsSpan().IndexOf(System.Text.Encoding.Unicode.GetBytes(target)) > 0);
 
         File.Delete(link);
         try

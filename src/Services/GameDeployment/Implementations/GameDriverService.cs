@@ -26,7 +26,8 @@ public class GameDriverService(IDownloaderService downloaderService, ILogger<Gam
             if (!OperatingSystem.IsWindows())
                 File.SetUnixFileMode(installer, File.GetUnixFileMode(installer) | UnixFileMode.UserExecute);
 
-            using var process = Process.Start(installer, "/quiet");
+            // Through the shell, so Windows can ask for the elevation the installers need.
+            using var process = Process.Start(new ProcessStartInfo(installer, "/quiet") { UseShellExecute = true })!;
             await process.WaitForExitAsync();
             if (process.ExitCode != 0)
                 throw new InvalidOperationException($"установщик завершился с кодом {process.ExitCode}");
