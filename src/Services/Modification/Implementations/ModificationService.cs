@@ -28,11 +28,7 @@ public class ModificationService(
     public async Task<IEnumerable<ModificationInformation>?> GetAvailableModsAsync(CancellationToken cancellationToken)
     {
         var manifests = await GetServerManifestsAsync(cancellationToken);
-        return await Task.WhenAll(manifests.Select(async m => new ModificationInformation
-        {
-            Manifest = m,
-            ImageBytes = await TryDownloadImageAsync(m, cancellationToken)
-        }));
+        return await Task.WhenAll(manifests.Select(m => GetInformationAsync(m, cancellationToken)));
     }
 
     /// <summary>
@@ -49,11 +45,7 @@ public class ModificationService(
                 if (manifests.Find(m => m.Id == dependency) is not { } manifest || await _store.GetAsync(dependency) is not null)
                     continue;
 
-                await InstallCoreAsync(new ModificationInformation
-                {
-                    Manifest = manifest,
-                    ImageBytes = await TryDownloadImageAsync(manifest, cancellationToken)
-                }, true, progress, cancellationToken);
+                await InstallCoreAsync(await GetInformationAsync(manifest, cancellationToken), true, progress, cancellationToken);
             }
         }
 
@@ -144,6 +136,12 @@ public class ModificationService(
         var json = await _downloader.DownloadBytesAsync(ResourceMirrorUrls.Combine("mods/mods.json"), cancellationToken);
         return JsonSerializer.Deserialize<List<ModificationManifest>>(json, JsonSerializerOptions.Web) ?? [];
     }
+
+    private async Task<ModificationInformation> GetInformationAsync(ModificationManifest manifest, CancellationToken cancellationToken) => new()
+    {
+        Manifest = manifest,
+        ImageBytes = await TryDownloadImageAsync(manifest, cancellationToken)
+    };
 
     private async Task<byte[]?> TryDownloadImageAsync(ModificationManifest manifest, CancellationToken cancellationToken)
     {
