@@ -29,10 +29,11 @@ public class ModsTests
         await run;
         Assert.True(extra.IsInstalled && extra.IsEnabled && File.Exists(ModsFile("hud-extra.png")));
         Assert.True(File.Exists(Path.Combine(ModFolder("hud-extra"), "hud-extra.asi")));
-        Assert.Contains("\"id\":\"hud-extra\"", InstalledJson);
+        // The page saves each card's enabled state without waiting, so installed.json may be mid-write.
+        await TestHost.Until(() => InstalledJson.Contains("\"id\":\"hud-extra\""));
         // The dependency is installed too, and its card shows it.
         Assert.True(Mod(page, "hud").IsInstalled && Mod(page, "hud").IsEnabled && File.Exists(Path.Combine(ModFolder("hud"), "hud.asi")));
-        Assert.Contains("\"id\":\"hud\"", InstalledJson);
+        await TestHost.Until(() => InstalledJson.Contains("\"id\":\"hud\""));
     });
 
     [AvaloniaFact]
