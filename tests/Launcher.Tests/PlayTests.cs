@@ -79,9 +79,12 @@ public class PlayTests
     [AvaloniaFact]
     public Task Start_OnPasswordServer_AsksForThePassword() => PlayAsync("Tester", "TEST", async bar =>
     {
+        // Started from the tray with the window hidden there: the window comes back for the password.
+        App.MainWindow!.Hide();
         var run = bar.ButtonActionCommand.ExecuteAsync(null);
         Click(await WindowAsync<EnterPasswordDialog>(), "Отмена");
         await AssertNotStartedAsync(bar, run);
+        Assert.True(App.MainWindow.IsVisible && !App.ViewModel!.NeedBlurBackground);
 
         var cef = bar.UserSettings.Plugins[0];
         cef.State = false;

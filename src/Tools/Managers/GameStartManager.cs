@@ -115,6 +115,7 @@ namespace EVLAREL.ZenneVel.Tools.Managers
                 else if (server.HasPassword)
                 {
                     App.ViewModel.NeedBlurBackground = true;
+                    App.MainWindow.Show();
                     password = await _dialogHandler.ShowPasswordDialogAsync();
                     App.ViewModel.NeedBlurBackground = false;
                     // Null means the dialog was cancelled; an empty string is still passed on as a
@@ -153,6 +154,8 @@ namespace EVLAREL.ZenneVel.Tools.Managers
             }
             catch (Exception e)
             {
+                // A dialog above may have thrown while the background was blurred.
+                App.ViewModel.NeedBlurBackground = false;
                 await MessageDialogViewModel.ShowError(
                     "Произошла ошибка при запуске игры. Проверьте целостность файлов или обратитесь в технический раздел за помощью!");
                 // Only the message is logged, not the stack trace.
