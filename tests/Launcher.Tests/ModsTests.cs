@@ -87,12 +87,19 @@ public class ModsTests
 
     // The app's page loads its list once per run, so these tests take a page of their own.
     [AvaloniaFact]
-    public Task List_InstalledFirst_ThenServerMods_WithUpdateFlags() => OnOwnPageAsync(async (page, _) =>
+    public Task List_InstalledFirst_ThenServerMods_WithUpdateFlags() => OnOwnPageAsync(async (page, store) =>
     {
         var mods = page.Modifications!;
         Assert.Equal(["classic-hud", "hud", "hud-extra"], mods.Select(m => m.Id));
         Assert.Equal([true, true, false], mods.Select(m => m.IsInstalled));
         Assert.Equal([false, true, false], mods.Select(m => m.HasUpdate));
+
+        // Building a card for an enabled installed mod saves nothing; a later read waits for any save.
+        var json = ModsFile("installed.json");
+        File.SetLastWriteTimeUtc(json, DateTime.UnixEpoch);
+        _ = new ModificationViewModel(page, (await store.GetAsync("hud"))!);
+        await store.GetAllAsync();
+        Assert.Equal(DateTime.UnixEpoch, File.GetLastWriteTimeUtc(json));
     }, Entry("classic-hud", "2.0.0"), Entry("hud", "1.0.0"));
 
     [AvaloniaFact]

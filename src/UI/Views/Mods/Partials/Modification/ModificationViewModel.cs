@@ -96,11 +96,11 @@ public partial class ModificationViewModel : ViewModelBase
 	[SetsRequiredMembers]
 	public ModificationViewModel(ModificationsPageViewModel parent, InstalledModEntry installedModEntry) : this(installedModEntry)
 	{
-		Parent = parent;
 		// Only cards built from an installed entry are marked installed and take its enabled
-		// state.
+		// state, before Parent is set, so building the card does not save that state again.
 		IsInstalled = true;
 		IsEnabled = installedModEntry.IsEnabled;
+		Parent = parent;
 	}
 
 	public ModificationsPageViewModel? Parent { get; set; }
