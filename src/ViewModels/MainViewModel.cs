@@ -226,8 +226,7 @@ public partial class MainViewModel : ObservableObject
     }
 
     /// <summary>
-    /// ChooseGameFolderCommand is refreshed here but not on launcher-state changes, so its
-    /// extraction check updates only when the mod tracker reports a change.
+    /// Run on mod-tracker changes; launcher-state changes refresh these commands as well.
     /// </summary>
     private void RefreshGameFileCommands()
     {
@@ -251,6 +250,7 @@ public partial class MainViewModel : ObservableObject
         SwitchToSettingsCommand.NotifyCanExecuteChanged();
         SwitchToModsCommand.NotifyCanExecuteChanged();
         StartGameIntegrityCommand.NotifyCanExecuteChanged();
+        ChooseGameFolderCommand.NotifyCanExecuteChanged();
         CheckForUpdatesCommand.NotifyCanExecuteChanged();
         RestoreGameCommand.NotifyCanExecuteChanged();
     }

@@ -121,18 +121,27 @@ public class ShellTests
     [InlineData(typeof(NoConnectionState), true)]
     [InlineData(typeof(MonitoringGameState), false)]
     [InlineData(typeof(CheckingGameRunningState), false)]
+    [InlineData(typeof(ExtractingState), false)]
     public async Task SettingsAndMods_OpenOnlyWhileTheLauncherIsIdle(Type state, bool opens)
     {
         var vm = await ReadyAsync();
         var bar = Home(vm).LaunchBar;
         var was = bar.LauncherState;
+        var folderRefreshed = false;
+        EventHandler refreshed = (_, _) => folderRefreshed = true;
+        vm.ChooseGameFolderCommand.CanExecuteChanged += refreshed;
         try
         {
-            bar.LauncherState = (ILauncherState)Activator.CreateInstance(state)!;
+            // The states' services go unused here, so each is given null.
+            bar.LauncherState = (ILauncherState)Activator.CreateInstance(state, new object?[state.GetConstructors()[0].GetParameters().Length])!;
             Assert.Equal((opens, opens), (vm.SwitchToSettingsCommand.CanExecute(null), vm.SwitchToModsCommand.CanExecute(null)));
+            // The folder button re-reads its rule on each state: only extraction disables it.
+            Assert.True(folderRefreshed);
+            Assert.Equal(state != typeof(ExtractingState), vm.ChooseGameFolderCommand.CanExecute(null));
         }
         finally
         {
+            vm.ChooseGameFolderCommand.CanExecuteChanged -= refreshed;
             bar.LauncherState = was;
         }
     }
