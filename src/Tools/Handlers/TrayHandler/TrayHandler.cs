@@ -76,7 +76,7 @@ public class TrayHandler : IDisposable
     public Task Initialize()
     {
         var uri = new Uri("avares://evlarel-launcher/Assets/Images/evlarel-logo.ico");
-        var iconStream = AssetLoader.Open(uri);
+        using var iconStream = AssetLoader.Open(uri);
 
         _trayIcon = new TrayIcon
         {

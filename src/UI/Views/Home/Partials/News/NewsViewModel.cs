@@ -136,6 +136,7 @@ public partial class NewsViewModel : ViewModelBase
         {
             PageIndex = 0;
             PageItems = Array.Empty<NewsItemModel>();
+            NextPageCommand.NotifyCanExecuteChanged();
             return;
         }
         PageIndex = Math.Clamp(index, 0, Pages.Count - 1);
