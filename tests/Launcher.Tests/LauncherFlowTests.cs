@@ -203,7 +203,8 @@ public class LauncherFlowTests
     [InlineData(false, "Проверка станет доступна после установки игры.")]
     public async Task CheckForUpdates_WithoutNewerVersion_ReportsItsStatus(bool isInstalled, string status)
     {
-        await ReadyAsync();
+        // A running check is shared, so the one the ready state starts must end before the files change.
+        await (await ReadyAsync()).CheckForUpdatesAsync();
         var cache = new VerifyCacheService();
         var count = (await cache.GetAsync())!.FileCount;
         try
@@ -223,6 +224,7 @@ public class LauncherFlowTests
     public async Task CheckForUpdates_NewerVersion_DeclinedKeepsIt_AcceptedStartsTheUpdater()
     {
         var bar = await ReadyAsync();
+        await bar.CheckForUpdatesAsync();
         var vm = App.ViewModel!;
         var versionFile = Path.Combine(TestHost.Mirror, "launcher/version.json");
         var current = File.ReadAllText(versionFile);
