@@ -166,11 +166,11 @@ public class ModloaderIniTests
     [InlineData("A.ASI|keep", "a.asi=0", "A.ASI|keep")]
     [InlineData("A.ASI|keep", "x.asi;a.asi=1", "keep")]
     [InlineData("", "x.asi=1|x.asi=0|X.ASI=0", "x.asi")]
-    public void UpdateModes_AppliesEntriesInOrder_IgnoringCase(string ignored, string entries, string expected)
+    public void UpdateMods_AppliesEntriesInOrder_IgnoringCase(string ignored, string entries, string expected)
     {
         var path = WriteIni($"[{Section}]\n; ignored mods\n{ignored.Replace('|', '\n')}\n\n[Other]\nk=v\n");
 
-        new ModloaderEntryHandler(path).UpdateModes(entries.Split('|').Select(e => e.Split('=')).Select(e =>
+        new ModloaderEntryHandler(path).UpdateMods(entries.Split('|').Select(e => e.Split('=')).Select(e =>
             new ModloaderEntry { ExecuteName = e[0], State = e[1] == "1" }));
 
         Assert.Equal(expected.Split('|', StringSplitOptions.RemoveEmptyEntries), new ModloaderIniFile(path).GetSection(Section));

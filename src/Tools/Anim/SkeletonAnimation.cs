@@ -14,12 +14,12 @@ internal static class SkeletonAnimation
     /// </summary>
     public static void Initialize()
     {
-        object accentColor = null;
-        object accentSecondColor = null;
+        object firstColor = null;
+        object secondColor = null;
         Application.Current?.Resources.TryGetResource("Skeleton.FirstColor",
-            Application.Current.ActualThemeVariant, out accentColor);
+            Application.Current.ActualThemeVariant, out firstColor);
         Application.Current?.Resources.TryGetResource("Skeleton.SecondColor",
-            Application.Current.ActualThemeVariant, out accentSecondColor);
+            Application.Current.ActualThemeVariant, out secondColor);
 
         // The gradient starts one width to the left of the control and slides right, so the band
         // sweeps across.
@@ -29,9 +29,9 @@ internal static class SkeletonAnimation
             EndPoint = new Avalonia.RelativePoint(0, 0.5, Avalonia.RelativeUnit.Relative),
             GradientStops =
             {
-                new GradientStop((Color)accentColor!, 0.0),
-                new GradientStop((Color)accentSecondColor!, 0.5),
-                new GradientStop((Color)accentColor!, 1.0)
+                new GradientStop((Color)firstColor!, 0.0),
+                new GradientStop((Color)secondColor!, 0.5),
+                new GradientStop((Color)firstColor!, 1.0)
             }
         };
 

@@ -179,16 +179,16 @@ namespace EVLAREL.ZenneVel.Tools.Managers
             var installedModsEntries = await _installedModsStore.GetAllAsync(CancellationToken.None);
             var modloaderEntries = new List<ModloaderEntry>();
             // Mods whose manifest cannot be enabled are left out of the list entirely.
-            foreach (var modloaderEntry in installedModsEntries.Where(e => e.Manifest.CanBeEnabled))
+            foreach (var installedMod in installedModsEntries.Where(e => e.Manifest.CanBeEnabled))
             {
                 modloaderEntries.Add(new ModloaderEntry
                 {
-                    ExecuteName = modloaderEntry.Manifest.Id,
-                    State = modloaderEntry.IsEnabled,
-                    Name = modloaderEntry.Manifest.Title,
+                    ExecuteName = installedMod.Manifest.Id,
+                    State = installedMod.IsEnabled,
+                    Name = installedMod.Manifest.Title,
                 });
             }
-            iniHandler.UpdateModes(modloaderEntries);
+            iniHandler.UpdateMods(modloaderEntries);
         }
     }
 }

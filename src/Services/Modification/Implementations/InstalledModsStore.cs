@@ -29,7 +29,7 @@ public class InstalledModsStore : IInstalledModsStore
     public async Task<InstalledModEntry?> GetAsync(string id) =>
         (await GetAllAsync()).FirstOrDefault(e => e.Manifest.Id == id);
 
-    public Task SetModeState(string id, bool enabled) => UpdateAsync(entries =>
+    public Task SetModState(string id, bool enabled) => UpdateAsync(entries =>
     {
         if (entries.Find(e => e.Manifest.Id == id) is { } entry)
             entry.IsEnabled = enabled;

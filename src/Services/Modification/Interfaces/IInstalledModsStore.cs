@@ -11,7 +11,7 @@ public interface IInstalledModsStore
 
     Task<InstalledModEntry?> GetAsync(string id);
 
-    Task SetModeState(string id, bool enabled);
+    Task SetModState(string id, bool enabled);
 
     /// <summary>Adds the entry or replaces the one with the same Id.</summary>
     Task SaveAsync(InstalledModEntry entry);

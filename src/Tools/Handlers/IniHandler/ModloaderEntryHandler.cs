@@ -19,26 +19,26 @@ public class ModloaderEntryHandler
     /// them. Entries apply in order, so a later entry naming the same file overrides an earlier
     /// one.
     /// </summary>
-    public void UpdateModes(IEnumerable<ModloaderEntry> graphics)
+    public void UpdateMods(IEnumerable<ModloaderEntry> entries)
     {
         var rules = _modloaderIni
                     .GetSection(_section)
                     .ToList();
 
-        foreach (var entry in graphics)
+        foreach (var entry in entries)
         {
             if (string.IsNullOrWhiteSpace(entry.ExecuteName))
                 continue;
 
             // For example "A.asi; b.asi;" gives "a.asi" and "b.asi". The query is lazy and is
             // re-evaluated on every comparison below.
-            var entries = entry.ExecuteName
+            var fileNames = entry.ExecuteName
                 .Split(';', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries)
                 .Select(x => x.ToLowerInvariant());
 
             if (!entry.State)
             {
-                foreach (var value in entries)
+                foreach (var value in fileNames)
                 {
                     // Compared ignoring case, so a rule already present in any casing is not added
                     // twice.
@@ -49,7 +49,7 @@ public class ModloaderEntryHandler
             else
             {
                 rules.RemoveAll(m =>
-                    entries.Contains(m, StringComparer.OrdinalIgnoreCase));
+                    fileNames.Contains(m, StringComparer.OrdinalIgnoreCase));
             }
         }
 

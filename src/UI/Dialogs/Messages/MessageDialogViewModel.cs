@@ -152,18 +152,18 @@ public partial class MessageDialogViewModel : Dialog<MessageDialogButton>
         await model.ShowDialog();
     }
     
-    public static async Task ShowInfo(string question, string title)
+    public static async Task ShowInfo(string text, string title)
     {
         var model = new MessageDialogViewModel(
-            question, title,
+            text, title,
             MessageDialogIcon.Info, MessageDialogButtons.Ok);
         await model.ShowDialog();
     }
     
-    public static async Task ShowSuccess(string question, string? title = null)
+    public static async Task ShowSuccess(string text, string? title = null)
     {
         var model = new MessageDialogViewModel(
-            question, title ?? "Успешно",
+            text, title ?? "Успешно",
             MessageDialogIcon.Success, MessageDialogButtons.Ok);
         await model.ShowDialog();
     }

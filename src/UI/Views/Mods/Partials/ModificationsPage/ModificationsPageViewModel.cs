@@ -104,7 +104,7 @@ public partial class ModificationsPageViewModel : ViewModelBase
 
     public async Task OnSwitchModificationState(string modId, bool state)
     {
-        await _installedModsStore.SetModeState(modId, state);
+        await _installedModsStore.SetModState(modId, state);
     }
 
     #endregion
@@ -123,7 +123,7 @@ public partial class ModificationsPageViewModel : ViewModelBase
     /// Returns true when installation must stop. Only conflicts with mods already installed count;
     /// a manifest with no ConflictsWith entries skips the store lookup.
     /// </summary>
-    private async Task<bool> EnsureNoConflicts(ModificationViewModel modification)
+    private async Task<bool> HasInstalledConflicts(ModificationViewModel modification)
     {
         var mod = modification.Model.Manifest;
 
@@ -286,7 +286,7 @@ public partial class ModificationsPageViewModel : ViewModelBase
 
         using var _ = _operationTracker.Begin();
 
-        if (await EnsureNoConflicts(modification))
+        if (await HasInstalledConflicts(modification))
         {
             return false;
         }
