@@ -111,7 +111,7 @@ public class App : Application
             mainWindow.RestoreWindowState(userSettingsService.UserSettings);
 
             MainWindow = mainWindow;
-            desktop.MainWindow = MainWindow!;
+            desktop.MainWindow = MainWindow;
 
 
             // The session end runs during shutdown, and any exception from it is swallowed so that

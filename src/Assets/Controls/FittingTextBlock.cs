@@ -1,4 +1,3 @@
-using System.Diagnostics.CodeAnalysis;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Media;
@@ -79,7 +78,6 @@ public class FittingTextBlock : TextBlock
         return desired;
     }
 
-    [SuppressMessage("Usage", "IL2075:\'this\' argument does not satisfy \'DynamicallyAccessedMemberTypes\' in call to target method. The return value of the source method does not have matching annotations.", Justification = "_")]
     private bool IsTrimmed(double width, int lines)
     {
         if (string.IsNullOrEmpty(Text))

@@ -17,7 +17,7 @@ namespace EVLAREL.ZenneVel.Tools.Helpers
             {
                 var paths = new ApplicationPaths();
                 var currentPath = Process.GetCurrentProcess().MainModule.FileName;
-                var folderPath = Path.Combine(paths.GetAppFolderPath());
+                var folderPath = paths.GetAppFolderPath();
 
                 if (!Directory.Exists(folderPath))
                     Directory.CreateDirectory(folderPath);

@@ -40,8 +40,7 @@ public class TrayHandler : IDisposable
         openItem.Click += (_, _) => ShowWindow();
         menu.Add(openItem);
 
-        var separatorTop = new NativeMenuItemSeparator();
-        menu.Add(separatorTop);
+        menu.Add(new NativeMenuItemSeparator());
 
         foreach (var server in _servers.ServerItemModels)
         {
@@ -58,8 +57,7 @@ public class TrayHandler : IDisposable
             menu.Add(item);
         }
 
-        var separator = new NativeMenuItemSeparator();
-        menu.Add(separator);
+        menu.Add(new NativeMenuItemSeparator());
 
         var exitItem = new NativeMenuItem("Выход");
         // Closes the main window rather than hiding it, which ends the app if that window's
@@ -88,12 +86,11 @@ public class TrayHandler : IDisposable
 
         _trayIcon.Clicked += (_, _) => ShowWindow();
 
-        var application = Application.Current!;
         var icons = new TrayIcons();
 
         icons.Add(_trayIcon);
 
-        TrayIcon.SetIcons(application, icons);
+        TrayIcon.SetIcons(Application.Current!, icons);
 
         return Task.CompletedTask;
     }
