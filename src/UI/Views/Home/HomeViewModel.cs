@@ -1,5 +1,3 @@
-#pragma warning disable CS0105
-
 using System;
 using System.Threading.Tasks;
 using Avalonia;
@@ -41,8 +39,8 @@ namespace EVLAREL.ZenneVel.UI.Views.Home
         /// The toolkit generates ViewLoadedCommand from this method; HomeView binds it to the
         /// Loaded event.
         /// </summary>
-        [global::CommunityToolkit.Mvvm.Input.RelayCommandAttribute]
-        private async System.Threading.Tasks.Task ViewLoaded()
+        [RelayCommand]
+        private async Task ViewLoaded()
         {
             // Monitoring starts first and is not awaited, so server status updates begin before
             // the launch bar starts.

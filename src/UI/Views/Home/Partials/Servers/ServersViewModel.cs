@@ -97,8 +97,7 @@ public partial class ServersViewModel : ViewModelBase
         {
             while (true)
             {
-                var servers = GetVisibleServers();
-                await UpdateServers(servers);
+                await UpdateServers(GetVisibleServers());
                 await Task.Delay(MonitoringInterval);
             }
         });
@@ -120,11 +119,10 @@ public partial class ServersViewModel : ViewModelBase
         var testServerConfig = isDeveloper
             ? ReadTestServerConfig(secretFile)
             : new TestServerConfig(TestServerDefaultIp, TestServerDefaultPort, null);
-        var color = new Color(255, 27, 135, 126);
         var testServer = new ServerItemModel(
             TestServerName,
             0,
-            color,
+            new Color(255, 27, 135, 126),
             testServerConfig.IpAddress,
             testServerConfig.Port,
             testServerConfig.Password);

@@ -11,8 +11,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using EVLAREL.ZenneVel.ViewModels;
 using Microsoft.Extensions.Logging;
-using ILogger = Microsoft.Extensions.Logging.ILogger;
-using TimeSpan = System.TimeSpan;
 
 namespace EVLAREL.ZenneVel.UI.Views.Home.Partials.Tips;
 
