@@ -7,7 +7,7 @@ namespace EVLAREL.ZenneVel.Services.News.Implementations;
 
 public class NewsService(IHttpClientFactory httpClientFactory) : INewsService
 {
-    public async Task<IEnumerable<NewsItemModel>> GetNewsItem()
+    public async Task<IEnumerable<NewsItemModel>> GetNewsItems()
     {
         using var client = httpClientFactory.CreateClient();
         client.Timeout = TimeSpan.FromSeconds(30);

@@ -19,6 +19,8 @@ public partial class NewsStripView : UserControl
         double w = e.NewSize.Width;
         // Widths below 560 give 2 cards, below 1000 give 3, else 4; e.g. 800 px gives 3. No-op
         // until a NewsViewModel is attached.
-        vm.UpdateLayout(w < NarrowWidth ? 2 : (w < WideWidth ? 3 : 4));
+        vm.UpdateLayout(w < NarrowWidth
+            ? NewsViewModel.NarrowPageSize
+            : (w < WideWidth ? NewsViewModel.DefaultPageSize : NewsViewModel.WidePageSize));
     }
 }

@@ -100,7 +100,7 @@ public partial class NewsViewModel : ViewModelBase
     {
         try
         {
-            var items = (await _newsService.GetNewsItem()).ToList();
+            var items = (await _newsService.GetNewsItems()).ToList();
             // The bound collections are replaced on the UI thread.
             await Dispatcher.UIThread.InvokeAsync(() => ApplyNews(items));
         }

@@ -5,7 +5,7 @@ namespace EVLAREL.ZenneVel.UI.Views.Home.Partials.Servers;
 public partial class ServersView : UserControl
 {
     /// <summary>
-    /// Layout and bindings come from the XAML; data context must be a HomeViewModel.
+    /// Layout and bindings come from the XAML; data context must be a ServersViewModel.
     /// </summary>
     public ServersView()
     {
